@@ -8,6 +8,9 @@ using System.Threading.Tasks;
 
 public partial class ExampleSample : MonoBehaviour
 {
+    // Remote Config targets no user or app attributes, so both structs stay empty.
+    public struct userAttributes { }
+    public struct appAttributes { }
 
     async Task InitializeRemoteConfigAsync()
     {

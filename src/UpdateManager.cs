@@ -236,7 +236,7 @@ public class UpdateManager : MonoBehaviour
         var config = PopupConfig.NewVersionAvailable(
             downloadUrl: info.download_url,
             releaseNotes: info.release_notes,
-            forced: false
+            isForced: false
         );
 
         PopupManager.Instance.Show(config);
@@ -253,7 +253,7 @@ public class UpdateManager : MonoBehaviour
         var config = PopupConfig.NewVersionAvailable(
             downloadUrl: info.download_url,
             releaseNotes: info.release_notes,
-            forced: true
+            isForced: true
         );
 
         PopupManager.Instance.Show(config);

@@ -1,0 +1,107 @@
+using System.IO;
+using System.Linq;
+using StbImageWriteSharp;
+using UnityEngine;
+using Xunit;
+
+public class QuiltPhotosetLoaderTests : SceneTest
+{
+    /// <summary>
+    /// Writes a PNG whose pixel at (x, y), counted from the top-left, has the color pick gives.
+    /// </summary>
+    private string WritePng(string name, int width, int height, System.Func<int, int, byte[]> pick)
+    {
+        byte[] data = new byte[width * height * 4];
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                pick(x, y).CopyTo(data, (y * width + x) * 4);
+            }
+        }
+        string path = Path.Combine(tempFolder, name);
+        using (FileStream stream = File.Create(path))
+        {
+            new ImageWriter().WritePng(data, width, height, ColorComponents.RedGreenBlueAlpha, stream);
+        }
+        return path;
+    }
+
+    private static Color Center(Texture2DArray photoset, int layer)
+    {
+        return photoset.GetPixels(layer)[photoset.height / 2 * photoset.width + photoset.width / 2];
+    }
+
+    [Fact]
+    public void AQuiltLoadsOneLayerPerCellFromTheBottomLeft()
+    {
+        // Cell (column, row from the bottom) is colored red = 40 * column, green = 100 * row.
+        scene.quiltPhotosetLoader.filePath = WritePng("scene_qs3x2a0.75.png", 3 * 8, 2 * 16,
+            (x, y) => new byte[] { (byte)(40 * (x / 8)), (byte)(100 * (1 - y / 16)), 200, 255 });
+
+        scene.quiltPhotosetLoader.LoadAlcove();
+        Player.RunFrame();
+
+        Texture2DArray photoset = scene.quiltPhotosetLoader.photoset;
+        Assert.Equal((6, 1024, 2048), (photoset.depth, photoset.width, photoset.height));
+        for (int layer = 0; layer < 6; layer++)
+        {
+            Color color = Center(photoset, layer);
+            Assert.Equal((40 * (layer % 3), 100 * (layer / 3)), ((int)(color.r * 255 + 0.5f), (int)(color.g * 255 + 0.5f)));
+        }
+        Assert.Same(photoset, scene.alcoveMeshRenderer.material.GetTexture("_MainTexArray"));
+        Assert.Equal(6, scene.alcoveMeshRenderer.material.GetInt("_ViewCount"));
+    }
+
+    [Fact]
+    public void AFolderLoadsItsViewsInNaturalOrder()
+    {
+        string folder = Path.Combine(tempFolder, "views");
+        Directory.CreateDirectory(folder);
+        foreach (int view in new[] { 10, 2, 1 })
+        {
+            File.Move(WritePng($"view{view}.png", 4, 8, (x, y) => new byte[] { (byte)view, 0, 0, 255 }),
+                Path.Combine(folder, $"view{view}.png"));
+        }
+        File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a view");
+
+        scene.quiltPhotosetLoader.filePath = folder;
+        scene.quiltPhotosetLoader.LoadAlcove();
+
+        Texture2DArray photoset = scene.quiltPhotosetLoader.photoset;
+        Assert.Equal(new[] { 1, 2, 10 }, Enumerable.Range(0, photoset.depth).Select(i => (int)(Center(photoset, i).r * 255 + 0.5f)));
+    }
+
+    [Fact]
+    public void ANameWithoutQsLoadsNothing()
+    {
+        scene.quiltPhotosetLoader.filePath = WritePng("scene_3x2a0.75.png", 6, 4, (x, y) => new byte[] { 0, 0, 0, 255 });
+
+        scene.quiltPhotosetLoader.LoadAlcove();
+
+        Assert.Null(scene.quiltPhotosetLoader.photoset);
+    }
+
+    [Fact]
+    public void TheLoaderButtonsShowOnlyWhenConfiguredAndLoadTheTypedPath()
+    {
+        string quilt = WritePng("scene_qs2x1a0.5.png", 8, 8, (x, y) => new byte[] { 0, 0, 0, 255 });
+        WriteConfig("{\"alcove-replacement-buttons\": false}");
+        AnswerConsent("Decline");
+        GUILayout.QueueText(quilt);
+        GUILayout.QueuePress("Load Alcove");
+        Player.RunFrame();
+        Assert.Empty(GUILayout.DrawnButtons);
+        Assert.Null(scene.quiltPhotosetLoader.photoset);
+
+        System.Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", null);
+        scene.buttons["CheckForUpdatesButton"].onClick.Invoke();
+        scene.RunFramesUntilIdle();
+        GUILayout.QueueText(quilt);
+        GUILayout.QueuePress("Load Alcove");
+        Player.RunFrame();
+
+        Assert.Contains("Load Alcove", GUILayout.DrawnButtons);
+        Assert.Equal(2, scene.quiltPhotosetLoader.photoset.depth);
+    }
+}
