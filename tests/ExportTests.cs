@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -7,17 +6,10 @@ public class ExportTests : SceneTest
     private readonly string video;
     private readonly string exportFolder;
 
-    /// <summary>
-    /// A one-second 160x120 clip at 10 fps with 44100 Hz audio, and an empty export folder.
-    /// </summary>
     public ExportTests()
     {
-        video = scene.videoLoader.videoPath;
+        video = CreateVideo();
         exportFolder = Directory.CreateDirectory(Path.Combine(tempFolder, "export")).FullName;
-        using Process ffmpeg = Process.Start("ffmpeg", new[] { "-v", "error", "-f", "lavfi", "-i", "testsrc=size=160x120:rate=10:duration=1",
-            "-f", "lavfi", "-i", "sine=sample_rate=44100:duration=1", "-pix_fmt", "yuv420p", "-shortest", video });
-        ffmpeg.WaitForExit();
-        Assert.Equal(0, ffmpeg.ExitCode);
     }
 
     private string Encoded(string folder) => Path.Combine(folder, "clip_encoded.mp4");

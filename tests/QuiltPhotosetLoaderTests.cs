@@ -1,32 +1,10 @@
 using System.IO;
 using System.Linq;
-using StbImageWriteSharp;
 using UnityEngine;
 using Xunit;
 
 public class QuiltPhotosetLoaderTests : SceneTest
 {
-    /// <summary>
-    /// Writes a PNG whose pixel at (x, y), counted from the top-left, has the color pick gives.
-    /// </summary>
-    private string WritePng(string name, int width, int height, System.Func<int, int, byte[]> pick)
-    {
-        byte[] data = new byte[width * height * 4];
-        for (int y = 0; y < height; y++)
-        {
-            for (int x = 0; x < width; x++)
-            {
-                pick(x, y).CopyTo(data, (y * width + x) * 4);
-            }
-        }
-        string path = Path.Combine(tempFolder, name);
-        using (FileStream stream = File.Create(path))
-        {
-            new ImageWriter().WritePng(data, width, height, ColorComponents.RedGreenBlueAlpha, stream);
-        }
-        return path;
-    }
-
     private static Color Center(Texture2DArray photoset, int layer)
     {
         return photoset.GetPixels(layer)[photoset.height / 2 * photoset.width + photoset.width / 2];
@@ -64,12 +42,14 @@ public class QuiltPhotosetLoaderTests : SceneTest
                 Path.Combine(folder, $"view{view}.png"));
         }
         File.WriteAllText(Path.Combine(folder, "notes.txt"), "not a view");
+        // An image that does not decode is skipped and its layer stays blank.
+        File.WriteAllText(Path.Combine(folder, "view5.png"), "not an image");
 
         scene.quiltPhotosetLoader.filePath = folder;
         scene.quiltPhotosetLoader.LoadAlcove();
 
         Texture2DArray photoset = scene.quiltPhotosetLoader.photoset;
-        Assert.Equal(new[] { 1, 2, 10 }, Enumerable.Range(0, photoset.depth).Select(i => (int)(Center(photoset, i).r * 255 + 0.5f)));
+        Assert.Equal(new[] { 1, 2, 0, 10 }, Enumerable.Range(0, photoset.depth).Select(i => (int)(Center(photoset, i).r * 255 + 0.5f)));
     }
 
     [Fact]

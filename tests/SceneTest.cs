@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using StbImageWriteSharp;
 using Unity.Services.Analytics;
 using UnityEngine;
 using Xunit;
@@ -52,6 +54,40 @@ public abstract class SceneTest : IDisposable
         string path = Path.Combine(tempFolder, "remote-config.json");
         File.WriteAllText(path, json);
         Environment.SetEnvironmentVariable("REMOTE_CONFIG_FILE", path);
+        return path;
+    }
+
+    /// <summary>
+    /// Writes the scene's video: a one-second 160x120 clip at 10 fps with 44100 Hz audio.
+    /// </summary>
+    protected string CreateVideo()
+    {
+        string video = scene.videoLoader.videoPath;
+        using Process ffmpeg = Process.Start("ffmpeg", new[] { "-v", "error", "-f", "lavfi", "-i", "testsrc=size=160x120:rate=10:duration=1",
+            "-f", "lavfi", "-i", "sine=sample_rate=44100:duration=1", "-pix_fmt", "yuv420p", "-shortest", video });
+        ffmpeg.WaitForExit();
+        Assert.Equal(0, ffmpeg.ExitCode);
+        return video;
+    }
+
+    /// <summary>
+    /// Writes a PNG whose pixel at (x, y), counted from the top-left, has the color pick gives.
+    /// </summary>
+    protected string WritePng(string name, int width, int height, System.Func<int, int, byte[]> pick)
+    {
+        byte[] data = new byte[width * height * 4];
+        for (int y = 0; y < height; y++)
+        {
+            for (int x = 0; x < width; x++)
+            {
+                pick(x, y).CopyTo(data, (y * width + x) * 4);
+            }
+        }
+        string path = Path.Combine(tempFolder, name);
+        using (FileStream stream = File.Create(path))
+        {
+            new ImageWriter().WritePng(data, width, height, ColorComponents.RedGreenBlueAlpha, stream);
+        }
         return path;
     }
 }
