@@ -97,6 +97,7 @@ public class ExportHandler : MonoBehaviour
     private float pendingProgress;
     private bool hasProgressUpdate;
     private bool shouldHideProgressGroup;
+    private bool shouldEnableExportButton;
     private Process currentProcess;
 
 
@@ -126,6 +127,12 @@ public class ExportHandler : MonoBehaviour
             {
                 exportProgressGroup.SetActive(false);
                 shouldHideProgressGroup = false;
+            }
+
+            if (shouldEnableExportButton)
+            {
+                exportButton.interactable = true;
+                shouldEnableExportButton = false;
             }
         }
     }
@@ -343,11 +350,19 @@ public class ExportHandler : MonoBehaviour
         lastExportedFilePath = Path.Combine(GetExportPath(), filename + "_encoded.mp4");
 
         currentProcess.EnableRaisingEvents = true;
-        // Runs on a thread-pool thread, so popups go through ShowThreadSafe and progress through
-        // the lock.
+        // Runs on a thread-pool thread, so popups go through ShowThreadSafe, and progress and the
+        // export button through the lock.
         currentProcess.Exited += (sender, e) =>
         {
-            var exitCode = currentProcess.ExitCode;
+            var process = (Process)sender;
+            // KillCurrentProcess has already disposed and dropped a killed run's process.
+            if (process != currentProcess)
+            {
+                return;
+            }
+            // Waits for the output readers to finish, so lastErrorOutput is complete.
+            process.WaitForExit();
+            var exitCode = process.ExitCode;
             var elapsedTime = DateTime.Now - processingStartTime;
             
             if (exitCode == 0)
@@ -380,8 +395,11 @@ public class ExportHandler : MonoBehaviour
                 }
             }
             isProcessing = false;
-            exportButton.interactable = true;
-            currentProcess?.Dispose();
+            lock (progressLock)
+            {
+                shouldEnableExportButton = true;
+            }
+            process.Dispose();
             currentProcess = null;
         };
         

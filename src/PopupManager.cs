@@ -196,9 +196,10 @@ public class PopupManager : MonoBehaviour
                 
                 secondaryButton.onClick.AddListener(() =>
                 {
-                    // OnDismiss runs before Hide, the reverse of the primary button.
-                    config.OnDismiss?.Invoke();
+                    // Hide runs before OnDismiss, as for the primary button, so a dismiss action
+                    // that opens a new popup isn't closed straight away.
                     Hide();
+                    config.OnDismiss?.Invoke();
                 });
             }
         }

@@ -113,6 +113,7 @@ public class QuiltPhotosetLoader : MonoBehaviour, IGUIHandlable
             if (!firstImage.LoadImage(firstImageContents, false))
             {
                 Debug.Log("Failed to load first image: " + imageFiles[0]);
+                Destroy(firstImage);
                 return;
             }
 
@@ -130,21 +131,27 @@ public class QuiltPhotosetLoader : MonoBehaviour, IGUIHandlable
                 if (!texture.LoadImage(imageContents, false))
                 {
                     Debug.Log("Skipping image (failed to load): " + imageFiles[i]);
+                    Destroy(texture);
                     continue;
                 }
                 else if (texture.width != firstImage.width || texture.height != firstImage.height)
                 {
                     Debug.Log("Skipping image (dimension mismatch): " + imageFiles[i]);
+                    Destroy(texture);
                     continue;
                 }
 
                 texture.Apply();
-                texture = ResizeTexture(texture, imageWidth, imageHeight, textureFormat);
+                var resized = ResizeTexture(texture, imageWidth, imageHeight, textureFormat);
+                Destroy(texture);
 
                 // Copies mip 0 only. The mip chain is rebuilt by photoset.Apply(true) once all
                 // layers are in.
-                Graphics.CopyTexture(texture, 0, 0, texArray, i, 0);
+                Graphics.CopyTexture(resized, 0, 0, texArray, i, 0);
+                Destroy(resized);
             }
+            Destroy(firstImage);
+            Destroy(photoset);
             photoset = texArray;
 
         }
@@ -187,6 +194,7 @@ public class QuiltPhotosetLoader : MonoBehaviour, IGUIHandlable
             if (!unloadedQuilt.LoadImage(contents, false))
             {
                 Debug.Log("Failed to load image: " + filePathSanitized);
+                Destroy(unloadedQuilt);
                 return;
             }
 
@@ -212,10 +220,15 @@ public class QuiltPhotosetLoader : MonoBehaviour, IGUIHandlable
                     var cell = new Texture2D(cellWidth, cellHeight, textureFormat, false);
                     cell.SetPixels(unloadedQuilt.GetPixels(x * cellWidth, y * cellHeight, cellWidth, cellHeight));
                     cell.Apply();
-                    Graphics.CopyTexture(ResizeTexture(cell, imageWidth, imageHeight, textureFormat), 0, 0, texArray, viewIndex, 0);
+                    var resized = ResizeTexture(cell, imageWidth, imageHeight, textureFormat);
+                    Graphics.CopyTexture(resized, 0, 0, texArray, viewIndex, 0);
+                    Destroy(cell);
+                    Destroy(resized);
                     viewIndex++;
                 }
             }
+            Destroy(unloadedQuilt);
+            Destroy(photoset);
             photoset = texArray;
 
         }

@@ -30,6 +30,8 @@ public class ExportTests : SceneTest
         Assert.Equal(Encoded(exportFolder), scene.popupManager.dynamicContentText.text);
         Assert.Equal(".mp4", Assert.Single(NewEvents("reencodeStarted"))["fileExtension"]);
         Assert.Equal("hld16", Assert.Single(NewEvents("reencodeCompleted"))["hldModel"]);
+        // The encoder's exit is reported on another thread; the button comes back on the main one.
+        Assert.DoesNotContain("main thread", File.ReadAllText(UnityEngine.Application.consoleLogPath));
     }
 
     [Fact]

@@ -49,6 +49,7 @@ public class PopupTests : SceneTest
     public async System.Threading.Tasks.Task ShowThreadSafeShowsOnTheNextFrame()
     {
         AnswerConsent("Decline");
+        scene.PressPopupButton("Dismiss");
 
         await System.Threading.Tasks.Task.Run(() => scene.popupManager.ShowThreadSafe(PopupConfig.Info("Done", "From a worker")));
         Assert.False(scene.IsPopupOpen);

@@ -50,6 +50,12 @@ public class QuiltPhotosetLoaderTests : SceneTest
 
         Texture2DArray photoset = scene.quiltPhotosetLoader.photoset;
         Assert.Equal(new[] { 1, 2, 0, 10 }, Enumerable.Range(0, photoset.depth).Select(i => (int)(Center(photoset, i).r * 255 + 0.5f)));
+
+        // Loading a quilt over it keeps only the new array: every texture made on the way, and the
+        // folder's array, are destroyed.
+        scene.quiltPhotosetLoader.filePath = WritePng("scene_qs2x1a0.5.png", 8, 8, (x, y) => new byte[] { 0, 0, 0, 255 });
+        scene.quiltPhotosetLoader.LoadAlcove();
+        Assert.Same(scene.quiltPhotosetLoader.photoset, Assert.Single(Resources.FindObjectsOfTypeAll<Texture>()));
     }
 
     [Fact]

@@ -18,7 +18,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Destroys a GameObject with its components, or one component, sending OnDestroy.
+        /// Destroys a GameObject with its components, or one component, sending OnDestroy, or a
+        /// texture.
         /// </summary>
         public static void Destroy(Object obj)
         {
@@ -33,6 +34,10 @@ namespace UnityEngine
             else if (obj is Component component && component.gameObject.components.Remove(component))
             {
                 Player.SendMessage(component, "OnDestroy");
+            }
+            else if (obj is Texture texture)
+            {
+                Texture.loaded.Remove(texture);
             }
         }
 

@@ -1,10 +1,11 @@
 // Stand-in for the engine's player loop, which has no public API in Unity: hosts and tests call
 // RunFrame to send the scene's components Start (once), Update and OnGUI, Quit to send
-// OnApplicationQuit, and Unload to destroy the whole scene.
+// OnApplicationQuit, and Unload to destroy the whole scene and the textures not destroyed yet.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -15,6 +16,12 @@ namespace UnityEngine
 
         private static readonly HashSet<Component> started = new HashSet<Component>();
         private static readonly Queue<Action> mainThreadActions = new Queue<Action>();
+        private static Thread mainThread;
+
+        /// <summary>
+        /// False on any thread but the one that runs the frames.
+        /// </summary>
+        internal static bool IsMainThread => mainThread == null || mainThread == Thread.CurrentThread;
 
         /// <summary>
         /// Runs an action on the main thread at the start of the next frame, as engine callbacks
@@ -34,6 +41,7 @@ namespace UnityEngine
         /// </summary>
         public static void RunFrame()
         {
+            mainThread = Thread.CurrentThread;
             Action[] actions;
             lock (mainThreadActions)
             {
@@ -72,7 +80,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Destroys every GameObject, sending OnDestroy, and drops what was waiting for a frame.
+        /// Destroys every GameObject, sending OnDestroy, and every texture, and drops what was
+        /// waiting for a frame.
         /// </summary>
         public static void Unload()
         {
@@ -80,6 +89,7 @@ namespace UnityEngine
             {
                 Object.Destroy(gameObject);
             }
+            Texture.loaded.Clear();
             started.Clear();
             lock (mainThreadActions)
             {

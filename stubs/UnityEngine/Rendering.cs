@@ -3,6 +3,7 @@
 // images are decoded with StbImageSharp. Mip levels other than 0 are not kept.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using StbImageSharp;
 
 // QuiltPhotosetLoader imports this namespace; nothing of it is called.
@@ -71,6 +72,16 @@ namespace UnityEngine
 
     public abstract class Texture : Object
     {
+        /// <summary>
+        /// The textures made and not destroyed yet, as the engine keeps them until Destroy.
+        /// </summary>
+        internal static readonly List<Texture> loaded = new List<Texture>();
+
+        protected Texture()
+        {
+            loaded.Add(this);
+        }
+
         public int width { get; protected set; }
         public int height { get; protected set; }
         public FilterMode filterMode { get; set; }
@@ -216,6 +227,18 @@ namespace UnityEngine
 
         public static void ReleaseTemporary(RenderTexture temp)
         {
+            Destroy(temp);
+        }
+    }
+
+    public static class Resources
+    {
+        /// <summary>
+        /// The textures of type T not destroyed yet; scene objects are not looked at.
+        /// </summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Texture
+        {
+            return Texture.loaded.OfType<T>().ToArray();
         }
     }
 

@@ -44,8 +44,26 @@ namespace UnityEngine.UI
 {
     public class Button : MonoBehaviour
     {
+        private bool isInteractable = true;
+
         public UnityEvent onClick { get; } = new UnityEvent();
-        public bool interactable { get; set; } = true;
+
+        /// <summary>
+        /// Off the main thread Unity raises an error here; the stand-in logs that error and keeps
+        /// the value, so a host goes on.
+        /// </summary>
+        public bool interactable
+        {
+            get { return isInteractable; }
+            set
+            {
+                if (!Player.IsMainThread)
+                {
+                    Debug.LogError("UnityException: set_interactable can only be called from the main thread.");
+                }
+                isInteractable = value;
+            }
+        }
     }
 
     public class Slider : MonoBehaviour
