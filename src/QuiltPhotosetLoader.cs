@@ -67,8 +67,7 @@ public class QuiltPhotosetLoader : MonoBehaviour, IGUIHandlable
         }
 
         //convert string to correct path
-        string filePathSanitized = filePath;
-        filePathSanitized = filePathSanitized.Replace("\"", "");
+        string filePathSanitized = filePath.Replace("\"", "");
         // A "StreamingAssets..." path keeps only its file name, so any subfolders under
         // StreamingAssets are dropped.
         if (filePathSanitized.StartsWith("StreamingAssets"))
