@@ -295,8 +295,8 @@ public class QuiltPhotosetLoader : MonoBehaviour, IGUIHandlable
                 string sx = matchesX[i].Value;
                 string sy = matchesY[i].Value;
 
-                int? nx = int.TryParse(sx, out var nx_val) ? nx_val : (int?)null;
-                int? ny = int.TryParse(sy, out var ny_val) ? ny_val : (int?)null;
+                int? nx = int.TryParse(sx, out var nx_val) ? nx_val : null;
+                int? ny = int.TryParse(sy, out var ny_val) ? ny_val : null;
 
                 int cmp;
                 if (nx != null && ny != null)
